@@ -1,0 +1,11 @@
+namespace TorteTix
+{
+	/// <summary>
+	/// Gender choices offered on a profile.
+	/// </summary>
+	public enum Gender
+	{
+		Male,
+		Female
+	}
+}

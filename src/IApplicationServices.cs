@@ -1,0 +1,7 @@
+namespace TorteTix
+{
+	public interface IApplicationServices
+	{
+		string GetApplicationVersion ();
+	}
+}

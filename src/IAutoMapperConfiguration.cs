@@ -1,0 +1,7 @@
+namespace TorteTix
+{
+	public interface IAutoMapperConfiguration
+	{
+		void Configure ();
+	}
+}

@@ -1,0 +1,9 @@
+namespace TorteTix
+{
+	public interface IBrowserService
+	{
+		void OpenUrl (string url);
+
+		void OpenLocationSettings ();
+	}
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace TorteTix
+{
+	public interface INotificationServices
+	{
+		Task SendNewRegistrationNotificationAsync (int id);
+	}
+}

@@ -1,0 +1,9 @@
+namespace TorteTix
+{
+	public interface IPushNotificationServices
+	{
+		void RegisterPushNotificationServices ();
+
+		void UnRegisterPushNotificationServices ();
+	}
+}

@@ -1,0 +1,19 @@
+using Xamarin.Auth;
+using Xamarin.Forms;
+
+namespace TorteTix
+{
+	using AndroidHUD;
+
+	/// <summary>
+	/// The constructor sets nothing up, so this page has no content of its own.
+	/// </summary>
+	public class LoginPage : ContentPage
+	{
+		#region Constuctor
+		public LoginPage()
+		{
+		}
+		#endregion
+	}
+}
