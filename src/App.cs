@@ -83,7 +83,7 @@ namespace TorteTix
 		#endregion
 
 		#region Services
-		IProfileService ProfileService = new ProfileService();
+		public static IProfileService ProfileService = new ProfileService();
 		IGlobalServices GlobalServices = new GlobalServices();
 		IApplicationServices ApplicationServices = DependencyService.Get<IApplicationServices>();
 		IAutoMapperConfiguration AutoMapperConfiguration = DependencyService.Get<IAutoMapperConfiguration>();

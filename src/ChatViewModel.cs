@@ -107,9 +107,9 @@ namespace TorteTix
         /// </summary>
         private void _chatServices_OnMessageReceived(object sender, ChatMessage e)
         {
-            // Labels the driver's own messages with the driver's first name; any other sender is
-            // labelled "Driver". IsMine compares against the signed-in profile.
-            _messages.Add(new ChatMessageViewModel() { Name = (e.SenderId == _driverId) ? _driver.FirstName : "Driver", Message = e.Message, IsMine = (e.SenderId == Settings.ProfileId) });
+            // Labels the driver's messages with the driver's first name and the user's own with the
+            // user's. IsMine compares against the signed-in profile.
+            _messages.Add(new ChatMessageViewModel() { Name = (e.SenderId == _driverId) ? _driver.FirstName : App.Profile.FirstName, Message = e.Message, IsMine = (e.SenderId == Settings.ProfileId) });
         }
 
         private bool isValid;

@@ -72,7 +72,7 @@ namespace TorteTix
                             else
                             {
                                 //we need to force refresh profile because user may have now took out a membership
-                                var l = await App.ProfileService.GetProfileAsync(Settings.Username, Settings.Password, true);
+                                var l = await App.ProfileService.GetByUsernamePassAsync(Settings.Username, Settings.Password);
                                 if (l != null)
                                 {
                                     //update the app's profile instance
@@ -99,7 +99,7 @@ namespace TorteTix
                             else
                             {
                                 //we need to force refresh profile because user may have now took out a membership
-                                var l = await App.ProfileService.GetProfileAsync(Settings.Username, Settings.Password, true);
+                                var l = await App.ProfileService.GetByUsernamePassAsync(Settings.Username, Settings.Password);
                                 if (l != null)
                                 {
                                     //update the app's profile instance

@@ -107,6 +107,8 @@ namespace TorteTix
 
                     // Stored before SuccessfulLoginAction so that code can read the signed-in id.
                     Settings.ProfileId = profile.Id;
+                    Settings.Username = username;
+                    Settings.Password = password;
 
                     App.SuccessfulLoginAction();
 
@@ -121,7 +123,7 @@ namespace TorteTix
                 { 
                     var unauthorizeAccessPage = new UnauthorisedAccessPage(profile);
                     NavigationPage.SetHasNavigationBar(unauthorizeAccessPage, false);
-                    await App.RootPage.Navigation.PushModalAsync(unauthorizeAccessPage);
+                    await App.RootPage.Navigation.PushAsync(unauthorizeAccessPage);
                 }
                 else // profile not found
                 {

@@ -3,8 +3,6 @@ using Xamarin.Forms;
 
 namespace TorteTix
 {
-	using AndroidHUD;
-
 	/// <summary>
 	/// The constructor sets nothing up, so this page has no content of its own.
 	/// </summary>

@@ -1,6 +1,8 @@
 using System;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorteTix.NotificationServices))]
+
 namespace TorteTix
 {
 	/// <summary>

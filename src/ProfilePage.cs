@@ -118,10 +118,9 @@ namespace TorteTix
 			genderPicker = new FormPicker();
 			genderPicker.Items.Add("male");
 			genderPicker.Items.Add("female");
+			// Gender is stored as the Gender value's number ("0" male, "1" female), which the
+			// binding selects; setting the index again from the item's name would write "-1" back.
 			genderPicker.SetBinding(Picker.SelectedIndexProperty, "Gender");
-			// IndexOf gives -1 when the stored gender is neither "male" nor "female", so the
-			// picker starts with nothing selected.
-			genderPicker.SelectedIndex = genderPicker.Items.IndexOf(profile.Gender);
 			formStackLayout.Children.Add(genderPicker);
 
 			var nameLabelView = new HeadingLabelStackLayout("children", Theme.themeColor4);

@@ -10,6 +10,8 @@ using Newtonsoft.Json;
 using Simple.OData.Client;
 using Xamarin;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorteTix.ProfileService))]
+
 namespace TorteTix
 {
 	public class ProfileService : IProfileService
@@ -67,12 +69,12 @@ namespace TorteTix
 
 				if (profile.Id > 0)
 				{
-					// Update
-					foreach (var child in profile.Children)
+					// Update: the stored children are replaced by the profile's
+					foreach (var child in (await GetAsync(profile.Id)).Children)
 					{
 						await
 							client.For<Child>()
-								.Key(new object[] { child.ParentId, child.ChildId })
+								.Key(new object[] { child.ParentId, child.Id })
 								.DeleteEntryAsync();
 					}
 					await client.For<TorteTix.OData.Person>()
@@ -83,7 +85,7 @@ namespace TorteTix
 					{
 						await 
 							client.For<Child>()
-								.Set(new { ParentId = profile.Id, ChildId = child.Id })
+								.Set(new { ParentId = profile.Id, Age = child.Age })
 								.InsertEntryAsync();
 					}
 				}

@@ -22,6 +22,8 @@ namespace TorteTix
 		const string SettingsKey = "settings_key";
 		const string ProfileIdKey = "ProfileIdKey";
 		const string PNSKey = "PNSKey";
+		const string UsernameKey = "UsernameKey";
+		const string PasswordKey = "PasswordKey";
 
 		static readonly string SettingsDefault = string.Empty;
 		static readonly int ProfileIdKeyDefault = -1;
@@ -88,6 +90,28 @@ namespace TorteTix
 			}
 		}
 
+		/// <summary>
+		/// The email sign-in's username and password, kept so the results page can refresh the
+		/// profile.
+		/// </summary>
+		public static string Username {
+			get {
+				return AppSettings.GetValueOrDefault (UsernameKey, string.Empty);
+			}
+			set {
+				AppSettings.AddOrUpdateValue (UsernameKey, value);
+			}
+		}
+
+		public static string Password {
+			get {
+				return AppSettings.GetValueOrDefault (PasswordKey, string.Empty);
+			}
+			set {
+				AppSettings.AddOrUpdateValue (PasswordKey, value);
+			}
+		}
+
 		public static string PNSId {
 			get {
 				return AppSettings.GetValueOrDefault (PNSKey, PNSKeyDefault);
@@ -98,7 +122,7 @@ namespace TorteTix
 		}
 
 		public const string GoogleApiId = "YOUR_GOOGLE_API_ID";
-		public const string ChatHubUrl = "http://mobileapi.rideshare.example/";
+		public static string ChatHubUrl = "http://mobileapi.rideshare.example/";
 		public const string ChatHubName = "ChatHub";
 
 		public static string ServiceUrl = "https://mobileapi.rideshare.example";

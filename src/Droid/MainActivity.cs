@@ -3,12 +3,11 @@ using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using TorteTix.Droid;
-using Microsoft.WindowsAzure.Messaging;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Gms.Analytics;
 using Acr.UserDialogs;
-using Xamarin.Insights;
+using Xamarin;
 using TorteTix;
 using Newtonsoft.Json;
 
