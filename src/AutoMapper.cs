@@ -16,6 +16,9 @@ namespace TorteTix
             // once: the earlier maps are dropped first.
             Mapper.Reset();
             Mapper.Initialize(cfg => {
+            // Names are matched whole, never split for flattening: splitting makes AutoMapper 8
+            // look through string's LINQ extension methods, which fails on current .NET.
+            cfg.DestinationMemberNamingConvention = new LowerUnderscoreNamingConvention();
             cfg.CreateMap<Profile, TorteTix.OData.Person>()
                 .ForMember(dest => dest.MobileNumber,
 					       opts => opts.MapFrom(src => src.Telephone));

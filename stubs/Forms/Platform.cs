@@ -64,7 +64,7 @@ namespace Xamarin.Forms.Platform.Android
 				size == NamedSize.Micro ? 10 : size == NamedSize.Small ? 12 : size == NamedSize.Medium ? 16 : size == NamedSize.Large ? 20 : 14;
 			public Color GetNamedColor(string name) => Color.Default;
 			public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new System.Net.Http.HttpClient().GetStreamAsync(uri, cancellationToken);
-			public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+			public IIsolatedStorageFile GetUserStoreForApplication() => new AppStore();
 			public void OpenUriAction(Uri uri) => DeviceScreen.Print($"[browser] opened {uri}");
 			public void StartTimer(TimeSpan interval, Func<bool> callback)
 			{
@@ -73,6 +73,19 @@ namespace Xamarin.Forms.Platform.Android
 			}
 			public void QuitApplication() { }
 			public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(100, 40));
+		}
+
+		/// <summary>The app's private storage (image cache), in a folder of the temp directory.</summary>
+		class AppStore : IIsolatedStorageFile
+		{
+			static readonly string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tortetix-store")).FullName;
+			static string Full(string path) => Path.Combine(root, path);
+			public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+			public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+			public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+			public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+			public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(File.Open(Full(path), mode, access));
+			public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(File.Open(Full(path), mode, access, share));
 		}
 
 		class TimerTicker : Ticker
