@@ -170,11 +170,11 @@ namespace TorteTix
                 Message = _chatMessage.Message,
                 ChatGroupIdentitfier = _chatGroupIdentifier
             });
+            this.sendMessageCommand.ChangeCanExecute();
             // Clears the draft only after SendAsync completes; if the send throws, the text is
-            // kept.
+            // kept. Clearing it last leaves Send disabled until something is typed again.
             _chatMessage.Message = string.Empty;
             IsBusy = false;
-            this.sendMessageCommand.ChangeCanExecute();
         }
         #endregion
 

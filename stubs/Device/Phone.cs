@@ -136,7 +136,9 @@ namespace TorteTix.Device
 					else throw new ArgumentException("that is not an enabled button");
 					break;
 				case "type":
-					((Entry)At(N())).Text = Rest();
+					var entry = (Entry)At(N());
+					if (!entry.IsEnabled) throw new ArgumentException("that entry is disabled");
+					entry.Text = Rest();
 					break;
 				case "pick":
 					((Picker)At(N())).SelectedIndex = int.Parse(Rest());
