@@ -53,7 +53,9 @@ namespace TorteTix.Device
 			Walk(page, sb);
 			var alert = HeadlessPlatform.PendingAlert;
 			if (alert != null)
-				sb.AppendLine($"ALERT {alert.Title}: {alert.Message} [ok: {alert.Accept}]" + (alert.Cancel != null ? $" [cancel: {alert.Cancel}]" : ""));
+				sb.AppendLine($"ALERT {alert.Title}: {alert.Message} [ok: {alert.Accept ?? alert.Cancel}]" + (alert.Accept != null ? $" [cancel: {alert.Cancel}]" : ""));
+			if (!ActivityManager.InForeground)
+				sb.AppendLine("(the app is in the background)");
 			return sb.ToString().TrimEnd();
 		}
 
@@ -93,6 +95,7 @@ namespace TorteTix.Device
 				case Xamarin.Forms.Maps.Map map:
 					return $"map centre {map.VisibleRegion?.Center.ToString() ?? "(not placed)"}";
 				case LoadingOverlayAbsoluteLayout _:
+				case ActivityIndicator a when a.IsRunning:
 					return "(loading)";
 				default:
 					return null;
@@ -197,7 +200,7 @@ namespace TorteTix.Device
 			return true;
 		}
 
-		/// <summary>Waits until the screen has stopped changing (the app's requests answered).</summary>
+		/// <summary>Waits until the screen has stopped changing and shows no spinner (the app's requests answered).</summary>
 		public string Settle(int quietMs = 400, int maxMs = 10000)
 		{
 			var last = Screen();
@@ -207,7 +210,7 @@ namespace TorteTix.Device
 			{
 				Thread.Sleep(50);
 				var now = Screen();
-				if (now != last) { last = now; quietSince = Environment.TickCount64; }
+				if (now != last || now.Contains("(loading)")) { last = now; quietSince = Environment.TickCount64; }
 				else if (Environment.TickCount64 - quietSince >= quietMs) break;
 			}
 			return last;

@@ -1,6 +1,6 @@
 // The launcher: starts the replacement service on a free 127.0.0.1 port (or uses --service URL),
 // points the app at it and starts MainActivity, then prints the screen after each typed command.
-//   dotnet run --project stubs/Device [-- --service URL] [--phone DIR] [--reset]
+//   dotnet run --project stubs/Device [-- --service URL] [--phone DIR] [--reset] [--offline]
 using System;
 using System.IO;
 using Android.App;
@@ -20,6 +20,7 @@ namespace TorteTix.Device
 				if (args[i] == "--service") service = args[++i];
 				else if (args[i] == "--phone") phoneDir = Path.GetFullPath(args[++i]);
 				else if (args[i] == "--reset") reset = true;
+				else if (args[i] == "--offline") Plugin.Connectivity.CrossConnectivity.RadioOff = true;
 			}
 			if (reset && Directory.Exists(phoneDir)) Directory.Delete(phoneDir, true);
 			Directory.CreateDirectory(phoneDir);
@@ -40,7 +41,7 @@ namespace TorteTix.Device
 			DeviceScreen.Printed += line => Console.WriteLine(line);
 			var phone = new Phone();
 			try { Phone.Launch(); }
-			catch (Exception e) { Console.WriteLine($"[crash] {e}"); }
+			catch (Exception e) { Console.WriteLine($"[crash] {e.GetBaseException().Message}"); }
 			Console.WriteLine(phone.Settle());
 			string command;
 			while ((command = Console.ReadLine()) != null)

@@ -31,6 +31,9 @@ namespace Xamarin.Auth
 		/// <summary>The sign-in that waits for the user's answer on the device.</summary>
 		public static OAuth2Authenticator Pending { get; private set; }
 
+		/// <summary>The accounts signed in, by the access token they were given.</summary>
+		internal static readonly Dictionary<string, Account> Issued = new Dictionary<string, Account>();
+
 		public OAuth2Authenticator(string clientId, string scope, Uri authorizeUrl, Uri redirectUrl)
 		{
 			ClientId = clientId;
@@ -45,6 +48,7 @@ namespace Xamarin.Auth
 		public Android.Content.Intent GetUI(Android.Content.Context context)
 		{
 			Pending = this;
+			Android.App.DeviceScreen.Print("[facebook] sign in: `fb ID` signs in as that Facebook user, `fb` alone cancels");
 			return new Android.Content.Intent("xamarin.auth.LOGIN");
 		}
 
@@ -53,7 +57,8 @@ namespace Xamarin.Auth
 		{
 			Pending = null;
 			var account = string.IsNullOrEmpty(facebookId) ? null
-				: new Account(facebookId, new Dictionary<string, string> { ["access_token"] = "fb-token-" + facebookId });
+				: new Account(facebookId, new Dictionary<string, string> { ["access_token"] = Guid.NewGuid().ToString("N") });
+			if (account != null) lock (Issued) Issued[account.Properties["access_token"]] = account;
 			Completed?.Invoke(this, new AuthenticatorCompletedEventArgs(account));
 		}
 	}
@@ -73,10 +78,13 @@ namespace Xamarin.Auth
 		public OAuth2Request(string method, Uri url, IDictionary<string, string> parameters, Account account)
 		{
 			this.url = url;
-			this.account = account;
+			string token = null;
+			parameters?.TryGetValue("access_token", out token);
+			lock (OAuth2Authenticator.Issued)
+				this.account = account ?? (token != null && OAuth2Authenticator.Issued.TryGetValue(token, out var issued) ? issued : null);
 		}
 
-		/// <summary>Graph's "me" answered for the signed-in account.</summary>
+		/// <summary>Graph's "me" answered for the account the token was given to.</summary>
 		public Task<Response> GetResponseAsync()
 		{
 			if (account == null || !url.AbsolutePath.TrimEnd('/').EndsWith("/me"))

@@ -87,6 +87,9 @@ public class Data
 
 	[JsonIgnore] public string Path { get; private set; }
 
+	/// <summary>Requests being answered now (the chat hub's connections left out).</summary>
+	[JsonIgnore] public int Requests;
+
 	public static Data Load(string path)
 	{
 		var data = JsonConvert.DeserializeObject<Data>(File.ReadAllText(path));

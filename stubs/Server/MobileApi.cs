@@ -34,7 +34,10 @@ public static class MobileApi
 				context.Response.StatusCode = StatusCodes.Status401Unauthorized;
 				return;
 			}
-			await next();
+			bool counted = !context.Request.Path.StartsWithSegments("/ChatHub");
+			if (counted) Interlocked.Increment(ref data.Requests);
+			try { await next(); }
+			finally { if (counted) Interlocked.Decrement(ref data.Requests); }
 		});
 
 		app.MapGet("/Configurations/", () => Json(data.Configuration));
