@@ -57,7 +57,8 @@ namespace TorteTix
 
 		public Task LeaveRoomAsync(string roomName)
 		{
-			return connection == null || roomName == null ? Task.CompletedTask : connection.InvokeAsync("LeaveRoom", roomName);
+			// A room is left only over a live connection; a closed one has left its rooms already.
+			return connection?.State != HubConnectionState.Connected || roomName == null ? Task.CompletedTask : connection.InvokeAsync("LeaveRoom", roomName);
 		}
 
 		public Task JoinGroupsAsync()

@@ -131,7 +131,8 @@ namespace TorteTix
 				}
 				else
 				{
-					await
+					// The new home's id is kept, so the next Set Home updates this entry.
+					location.Id = (await
 						client.For<TorteTix.OData.Location>()
 							.Set(new
 							{
@@ -142,7 +143,7 @@ namespace TorteTix
 								CityName = mapped_location.CityName,
 								Type = mapped_location.Type
 							})
-							.InsertEntryAsync();
+							.InsertEntryAsync()).Id;
 				}
 
 				return true;

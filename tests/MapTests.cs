@@ -11,11 +11,10 @@ namespace TorteTix.Tests
 			using (var h = new Harness())
 			{
 				Settings.ProfileId = 6;
-				var screen = h.Start();
-				Assert.Contains("map centre 35.883301, 14.5", screen);
-				Assert.Contains("\"Triq Aldo Moro, Marsa, Malta\"", screen);
+				Assert.Contains("map centre 35.883301, 14.5", h.Start());
+				Harness.Until(() => h.Phone.Screen().Contains("\"Triq Aldo Moro, Marsa, Malta\""));
 
-				screen = h.Do("map 35.8990 14.4548");
+				var screen = h.Do("map 35.8990 14.4548");
 				Assert.Contains("map centre 35.899, 14.4548", screen);
 				Assert.Contains("\"Triq il-Wied, Balzan, Malta\"", screen);
 				screen = h.Tap("Set Home");
@@ -39,7 +38,8 @@ namespace TorteTix.Tests
 			{
 				Settings.ProfileId = 6;
 				h.Phone.Run("gps 35.9092 14.4256");
-				Assert.Contains("\"Triq il-Kostituzzjoni, Mosta, Malta\"", h.Start());
+				h.Start();
+				Harness.Until(() => h.Phone.Screen().Contains("\"Triq il-Kostituzzjoni, Mosta, Malta\""));
 			}
 		}
 
@@ -53,7 +53,7 @@ namespace TorteTix.Tests
 				h.Start();
 				Assert.Contains("== MAP ==", h.Tap("Set Home"));
 				Assert.Contains("[toast] Please select a valid location", h.Printed);
-				Assert.Empty(h.Data.Locations.Where(l => l.PersonId == 6));
+				Assert.DoesNotContain(h.Data.Locations, l => l.PersonId == 6);
 
 				Assert.Contains("\"Malta\"", h.Do("map 35.7875 14.4100"));
 				h.Tap("Set Home");
