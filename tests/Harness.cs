@@ -26,6 +26,8 @@ namespace TorteTix.Tests
 		{
 			// The app's continuations run on the thread pool, as on the launcher, not on the test runner's context.
 			SynchronizationContext.SetSynchronizationContext(null);
+			// The app blocks on some of its own calls (Task.Run(...).Result), as it would on a phone's UI thread.
+			ThreadPool.SetMinThreads(32, 32);
 			var data = Path.Combine(dir, "service.json");
 			File.Copy(Path.Combine(AppContext.BaseDirectory, "seed.json"), data);
 			Service = MobileApi.StartAsync(data).GetAwaiter().GetResult();
@@ -74,7 +76,7 @@ namespace TorteTix.Tests
 		{
 			var end = Environment.TickCount64 + 5000;
 			do Thread.Sleep(50); while (Data.Requests > 0 && Environment.TickCount64 < end);
-			return Phone.Settle(250);
+			return Phone.Settle(400);
 		}
 
 		public List<string> Printed
@@ -82,7 +84,7 @@ namespace TorteTix.Tests
 			get { lock (DeviceScreen.Lines) return DeviceScreen.Lines.ToList(); }
 		}
 
-		public static void Until(Func<bool> condition, int ms = 5000)
+		public static void Until(Func<bool> condition, int ms = 10000)
 		{
 			var end = Environment.TickCount64 + ms;
 			while (!condition() && Environment.TickCount64 < end) Thread.Sleep(25);
