@@ -38,7 +38,6 @@ namespace Android.App
 	public class Activity : Content.Context
 	{
 		public Content.Intent Intent { get; set; }
-		public bool IsFinishing { get; private set; }
 		protected virtual void OnCreate(OS.Bundle savedInstanceState) { }
 		protected virtual void OnStart() { }
 		protected virtual void OnResume() { }
@@ -50,7 +49,6 @@ namespace Android.App
 		internal void Resume() => OnResume();
 		internal void Pause() => OnPause();
 		internal void Stop() => OnStop();
-		internal void Finish() => IsFinishing = true;
 	}
 
 	public class Service : Content.Context { }
@@ -72,7 +70,6 @@ namespace Android.App
 			{
 				if (InForeground) { Current.Pause(); }
 				Current.Stop();
-				Current.Finish();
 			}
 			var activity = (Activity)System.Activator.CreateInstance(intent.Component);
 			activity.Intent = intent;
@@ -131,12 +128,11 @@ namespace Android.App
 	public class NotificationManager
 	{
 		public static readonly NotificationManager Instance = new NotificationManager();
-		readonly Dictionary<int, Notification> shown = new Dictionary<int, Notification>();
 		public Notification Last { get; private set; }
 
 		public void Notify(int id, Notification notification)
 		{
-			shown[id] = Last = notification;
+			Last = notification;
 			DeviceScreen.Print($"[notification] {notification.Title}: {notification.Text}");
 		}
 

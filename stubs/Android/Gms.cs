@@ -34,13 +34,11 @@ namespace Android.Gms.Maps
 	public class CameraUpdate
 	{
 		internal LatLngBounds Bounds;
-		internal LatLng Target;
 	}
 
 	public static class CameraUpdateFactory
 	{
 		public static CameraUpdate NewLatLngBounds(LatLngBounds bounds, int padding) => new CameraUpdate { Bounds = bounds };
-		public static CameraUpdate NewLatLng(LatLng target) => new CameraUpdate { Target = target };
 	}
 
 	public class Projection
@@ -75,21 +73,11 @@ namespace Android.Gms.Maps
 
 		public void MoveCamera(CameraUpdate update)
 		{
-			var old = Projection.VisibleRegion.LatLngBounds;
 			var bounds = update.Bounds;
-			if (bounds == null)
-			{
-				double halfLat = old == null ? 0.001 : (old.Northeast.Latitude - old.Southwest.Latitude) / 2;
-				double halfLon = old == null ? 0.001 : (old.Northeast.Longitude - old.Southwest.Longitude) / 2;
-				bounds = new LatLngBounds(new LatLng(update.Target.Latitude - halfLat, update.Target.Longitude - halfLon),
-					new LatLng(update.Target.Latitude + halfLat, update.Target.Longitude + halfLon));
-			}
 			Projection.VisibleRegion.LatLngBounds = bounds;
 			CameraPosition.Target = bounds.Center;
 			CameraChange?.Invoke(this, new CameraChangeEventArgs { Position = CameraPosition });
 		}
-
-		public void AnimateCamera(CameraUpdate update) => MoveCamera(update);
 
 		/// <summary>A touch on the map at this point.</summary>
 		public void Click(double latitude, double longitude) => MapClick?.Invoke(this, new MapClickEventArgs { Point = new LatLng(latitude, longitude) });

@@ -33,8 +33,6 @@ namespace Android.Locations
 	public class Address
 	{
 		readonly List<string> lines = new List<string>();
-		public string Locality { get; set; }
-		public string CountryName { get; set; }
 		public int MaxAddressLineIndex => lines.Count - 1;
 		public string GetAddressLine(int index) => lines[index];
 		public void SetAddressLine(int index, string line) { while (lines.Count <= index) lines.Add(null); lines[index] = line; }
@@ -59,7 +57,7 @@ namespace Android.Locations
 			var parts = new[] { nearest.Street, nearest.Town, nearest.Country }.Where(s => !string.IsNullOrEmpty(s)).ToList();
 			for (int skip = 0; skip < parts.Count && results.Count < maxResults; skip++)
 			{
-				var address = new Address { Locality = nearest.Town, CountryName = nearest.Country };
+				var address = new Address();
 				for (int i = skip; i < parts.Count; i++) address.SetAddressLine(i - skip, parts[i]);
 				results.Add(address);
 			}

@@ -165,7 +165,6 @@ namespace Xamarin.Forms.Platform.Android
 		/// <summary>The page on top, and the master-detail page it is the Detail of (or null).</summary>
 		public static Page TopPage => shown.LastOrDefault();
 		public static MasterDetailPage ShownMasterDetail => shown.OfType<MasterDetailPage>().LastOrDefault();
-		public static IVisualElementRenderer RendererOf(Element e) => renderers.TryGetValue(e, out var r) ? r : null;
 
 		public static void Load(Application application)
 		{
