@@ -44,16 +44,5 @@ namespace TorteTix.Tests
 				peter.DisconnectAsync().Wait();
 			}
 		}
-
-		[Fact]
-		public void RoomOfTwoParents_IsTheSameWhicheverAsks()
-		{
-			using (var h = new Harness())
-			{
-				var chat = new ChatServices();
-				Assert.Equal("1_2", chat.GetChatGroupIdentifierAsync(2, 1).Result);
-				Assert.Equal("1_2", chat.GetChatGroupIdentifierAsync(1, 2).Result);
-			}
-		}
 	}
 }

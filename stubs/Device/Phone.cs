@@ -147,7 +147,11 @@ namespace TorteTix.Device
 					((Picker)At(N())).SelectedIndex = int.Parse(Rest());
 					break;
 				case "step":
-					((Stepper)At(N())).Value = D(Rest());
+					// Presses + or − one Increment at a time, as a user does: each press raises its own ValueChanged.
+					var stepper = (Stepper)At(N());
+					var goal = Math.Max(stepper.Minimum, Math.Min(stepper.Maximum, D(Rest())));
+					while (Math.Abs(goal - stepper.Value) >= stepper.Increment)
+						stepper.Value += Math.Sign(goal - stepper.Value) * stepper.Increment;
 					break;
 				case "select":
 					var list = (ListView)At(N());
