@@ -218,9 +218,10 @@ namespace TorteTix
 		{
 			try
 			{
-				// Change password to a hash
+				// Change password to a hash. It is escaped, so characters such as '?', '#' or '/'
+				// stay part of the path segment.
 				string hashedPassword = string.Empty;
-				var request = WebRequest.Create(string.Format(Settings.ServiceUrl + "/Authentication/HashString/{0}", password));
+				var request = WebRequest.Create(string.Format(Settings.ServiceUrl + "/Authentication/HashString/{0}", Uri.EscapeDataString(password)));
 				request.ContentType = "application/json";
 				request.Headers.Add("api_token", "YOUR_API_TOKEN");
 				request.Method = "GET";

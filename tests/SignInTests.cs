@@ -24,6 +24,17 @@ namespace TorteTix.Tests
 		}
 
 		[Fact]
+		public void PasswordWithReservedCharacters_SignsIn()
+		{
+			using (var h = new Harness())
+			{
+				h.Data.Identities[0].Password = TorteTix.Server.MobileApi.Hash("pass?word/1#");
+				h.Start();
+				Assert.Contains("== YOUR PROFILE ==", h.SignIn("daniel.brook@mail.example", "pass?word/1#"));
+			}
+		}
+
+		[Fact]
 		public void UnverifiedAccount_GetsTheUnauthorisedPage_WhoseSignOutLeavesNobodySignedIn()
 		{
 			using (var h = new Harness())

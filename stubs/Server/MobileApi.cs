@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.SignalR;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -42,7 +43,9 @@ public static class MobileApi
 
 		app.MapGet("/Configurations/", () => Json(data.Configuration));
 
-		app.MapGet("/Authentication/HashString/{password}", (string password) => Json(Hash(password)));
+		// The password is read from the raw path: routing leaves an escaped '/' (%2F) undecoded.
+		app.MapGet("/Authentication/HashString/{password}", (HttpContext context) =>
+			Json(Hash(Uri.UnescapeDataString(context.Features.Get<IHttpRequestFeature>().RawTarget.Split('/').Last()))));
 
 		app.MapGet("/Authentication/ResetPassword/{email}/", (string email) =>
 		{
