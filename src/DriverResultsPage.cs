@@ -119,17 +119,27 @@ namespace TorteTix
                 {
                     Console.WriteLine($"innerException:{ex.InnerException.Message}");
                 }
-                // Only a connection failure, matched by message text, rebuilds the UI. For any
-                // other HTTP error the message is only logged and the spinner stays up.
+                // Only a connection failure, matched by message text, rebuilds the UI, with an
+                // empty list when none came back. Any other HTTP error is logged, told in a toast,
+                // and the spinner is cleared.
                 if (ex.Message.Contains("Connection failed"))
                 {
                     //no internet
+                    _drivers = _drivers ?? new List<Profile>();
                     InitUI();
                 }
                 else
                 {
                     Console.WriteLine($"parentException:{ex.Message}");
+                    ToastService.MakeText("We could not load the other parents. Please try again.", ToastLength.Short);
+                    stackLayout.Children.Clear();
                 }
+            }
+            catch (Exception)
+            {
+                // Any other failure, such as the service being out of reach or an unreadable answer.
+                ToastService.MakeText("We could not load the other parents. Please try again.", ToastLength.Short);
+                stackLayout.Children.Clear();
             }
         }
 
@@ -487,10 +497,17 @@ namespace TorteTix
                 button.IsEnabled = false;
                 button.BackgroundColor = Theme.themeColor6;
                 GAService.TrackEvent(GAEventCategory.Results, "Invite", $"{App.Profile.Id}:{(int)button.CommandParameter}");
-                var success = await ProfileService.InviteUser(App.Profile.Id, (int)button.CommandParameter);
+                var success = false;
+                try
+                {
+                    success = await ProfileService.InviteUser(App.Profile.Id, (int)button.CommandParameter);
+                }
+                catch (Exception)
+                {
+                }
                 loadingLayout.IsVisible = false;
-                // A sent invite leaves the button disabled. On failure it is re-enabled and
-                // recoloured so the user can retry.
+                // A sent invite leaves the button disabled. On failure, an unreachable service
+                // included, it is re-enabled and recoloured so the user can retry.
                 if (success)
                 {
                     ToastService.MakeText("Your invite has been sent", ToastLength.Short);

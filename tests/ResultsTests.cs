@@ -35,6 +35,17 @@ namespace TorteTix.Tests
 		}
 
 		[Fact]
+		public void Results_WithTheServiceOutOfReach_ToastAndLeaveNoSpinner()
+		{
+			using (var h = SignedInAs(1))
+			{
+				h.Service.StopAsync().GetAwaiter().GetResult();
+				Assert.DoesNotContain("(loading)", h.Do("select 1 RESULTS"));
+				Assert.Contains("[toast] We could not load the other parents. Please try again.", h.Printed);
+			}
+		}
+
+		[Fact]
 		public void Invite_IsRecordedOnce_AndTheOverlayHides()
 		{
 			using (var h = SignedInAs(1, paid: true))
@@ -49,6 +60,10 @@ namespace TorteTix.Tests
 
 				h.Do("select 1 MAP");
 				Assert.Single(h.Do("select 1 RESULTS").Split('\n'), l => l.EndsWith("button \"Invite\""));
+
+				h.Service.StopAsync().GetAwaiter().GetResult();
+				Assert.Single(h.Tap("button \"Invite\"", 1).Split('\n'), l => l.EndsWith("button \"Invite\""));
+				Assert.Contains("[toast] The app encountered an error", h.Printed);
 			}
 		}
 
