@@ -60,7 +60,15 @@ namespace TorteTix
                     // on an address that belongs to an earlier map position.
                     _positionButton.IsEnabled = false;
                     _positionButton.BackgroundColor = Theme.themeColor6;
-                    await UpdatePositionLabelAsync();
+                    try
+                    {
+                        await UpdatePositionLabelAsync();
+                    }
+                    catch (Exception)
+                    {
+                        // For example with no network, when the geocoder fails.
+                        ToastService.MakeText("We could not find the address of this spot. Please try again.", ToastLength.Short);
+                    }
                    
                     _positionButton.IsEnabled = true;
                     _positionButton.BackgroundColor = Theme.themeColor2;
@@ -239,81 +247,87 @@ namespace TorteTix
 
                 loadingLayout.IsVisible = true;
 
-                // Geocodes again at save time, so the stored address matches the current map
-                // centre.
-                var positions = await _geocoder.GetAddressesForPositionAsync(_map.Position);
-
-                var p = positions.ToArray();
-
-                if ((positions != null) && (p.Length > 0))
+                try
                 {
-                    // Multi-line addresses are flattened so the Split(',') below also separates
-                    // what were line breaks.
-                    userPosition.Address = p[0].Replace("\n", ", ");
+                    // Geocodes again at save time, so the stored address matches the current map
+                    // centre.
+                    var positions = await _geocoder.GetAddressesForPositionAsync(_map.Position);
 
-                    string[] arrAddress = userPosition.Address.Split(',');
+                    var p = positions.ToArray();
 
-                    // The town's distance from the end of the comma-separated address differs by
-                    // platform, so the counting offset differs too.
-                    int addressLocationOffset = Device.OS == TargetPlatform.iOS ? 3 : 2;
-
-                    // Picks the part counted back from the end, so a four-part address takes index
-                    // 2 with an offset of 2 and index 1 with an offset of 3. If there are fewer
-                    // parts than the offset, the first part is used instead.
-                    string city = arrAddress.Length >= addressLocationOffset ? arrAddress[arrAddress.Length - addressLocationOffset] : arrAddress[0];
-
-                    userPosition.City = city.Trim();
-                }
-
-                // Saving goes ahead only when a town was resolved, either now or by an earlier
-                // update.
-                if (!String.IsNullOrEmpty(userPosition.City))
-                {
-                    #region Save Location with Profile
-                    var newLocation = new Location()
+                    if ((positions != null) && (p.Length > 0))
                     {
-                        Longitude = _map.Position.Longitude,
-                        Latitude = _map.Position.Latitude,
-                        StreetAddress = userPosition.Address,
-                        City = userPosition.City,
-                        Type = LocationType.Home
-                    };
+                        // Multi-line addresses are flattened so the Split(',') below also separates
+                        // what were line breaks.
+                        userPosition.Address = p[0].Replace("\n", ", ");
+
+                        string[] arrAddress = userPosition.Address.Split(',');
+
+                        // The town's distance from the end of the comma-separated address differs by
+                        // platform, so the counting offset differs too.
+                        int addressLocationOffset = Device.OS == TargetPlatform.iOS ? 3 : 2;
+
+                        // Picks the part counted back from the end, so a four-part address takes index
+                        // 2 with an offset of 2 and index 1 with an offset of 3. If there are fewer
+                        // parts than the offset, the first part is used instead.
+                        string city = arrAddress.Length >= addressLocationOffset ? arrAddress[arrAddress.Length - addressLocationOffset] : arrAddress[0];
+
+                        userPosition.City = city.Trim();
+                    }
+
+                    // Saving goes ahead only when a town was resolved, either now or by an earlier
+                    // update.
+                    if (!String.IsNullOrEmpty(userPosition.City))
+                    {
+                        #region Save Location with Profile
+                        var newLocation = new Location()
+                        {
+                            Longitude = _map.Position.Longitude,
+                            Latitude = _map.Position.Latitude,
+                            StreetAddress = userPosition.Address,
+                            City = userPosition.City,
+                            Type = LocationType.Home
+                        };
 
                   
-                    await ProfileService.SetHomeLocation(App.Profile, newLocation);
+                        await ProfileService.SetHomeLocation(App.Profile, newLocation);
 
-                    // Runs after the profile save, so the registration uses the new home town.
-                    await NotificationServices.SendNewRegistrationNotificationAsync(Settings.ProfileId); //update user device channel with new city
+                        // Runs after the profile save, so the registration uses the new home town.
+                        await NotificationServices.SendNewRegistrationNotificationAsync(Settings.ProfileId); //update user device channel with new city
 
 
-                    // Keeps the cached App.Profile in step with what was saved. An existing Home
-                    // entry is updated in place, so there is never a second one.
-                    if (App.Profile.Locations.FirstOrDefault(n => n.Type == LocationType.Home) != null)
-                    {
-                        var homeLocation = App.Profile.Locations.FirstOrDefault(n => n.Type == LocationType.Home);
-                        homeLocation.Longitude = newLocation.Longitude;
-                        homeLocation.Latitude = newLocation.Latitude;
-                        homeLocation.StreetAddress = newLocation.StreetAddress;
-                        homeLocation.City = newLocation.City;
-                        homeLocation.Type = newLocation.Type;
+                        // Keeps the cached App.Profile in step with what was saved. An existing Home
+                        // entry is updated in place, so there is never a second one.
+                        if (App.Profile.Locations.FirstOrDefault(n => n.Type == LocationType.Home) != null)
+                        {
+                            var homeLocation = App.Profile.Locations.FirstOrDefault(n => n.Type == LocationType.Home);
+                            homeLocation.Longitude = newLocation.Longitude;
+                            homeLocation.Latitude = newLocation.Latitude;
+                            homeLocation.StreetAddress = newLocation.StreetAddress;
+                            homeLocation.City = newLocation.City;
+                            homeLocation.Type = newLocation.Type;
+                        }
+                        else
+                        {
+                            App.Profile.Locations.Add(newLocation); //save newly added home location
+                        }
+
+                        // The driver list opens only after the home location has been stored locally.
+                        var resultsPage = new DriverResultsPage();
+                        await App.RootPage.PushAsync(resultsPage);
+                        #endregion
                     }
                     else
                     {
-                        App.Profile.Locations.Add(newLocation); //save newly added home location
+                        ToastService.MakeText("Please select a valid location", ToastLength.Short);
                     }
-
-                    // The driver list opens only after the home location has been stored locally.
-                    var resultsPage = new DriverResultsPage();
-                    await App.RootPage.PushAsync(resultsPage);
-                    #endregion
                 }
-                else
+                catch (Exception)
                 {
-                    ToastService.MakeText("Please select a valid location", ToastLength.Short);
+                    // For example with no network, when the geocoder, the save or the notification fails.
+                    ToastService.MakeText("We could not set your home. Please try again.", ToastLength.Short);
                 }
 
-                // Not reached if an awaited call above throws, so the loading layout would stay
-                // visible.
                 loadingLayout.IsVisible = false;
             }
         }

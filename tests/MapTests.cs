@@ -32,6 +32,22 @@ namespace TorteTix.Tests
 		}
 
 		[Fact]
+		public void SetHome_WithTheServiceOutOfReach_ToastsAndHidesTheOverlay()
+		{
+			using (var h = new Harness())
+			{
+				Settings.ProfileId = 6;
+				h.Start();
+				Harness.Until(() => h.Phone.Screen().Contains("\"Triq Aldo Moro, Marsa, Malta\""));
+				h.Service.StopAsync().GetAwaiter().GetResult();
+				var screen = h.Tap("Set Home");
+				Assert.Contains("== MAP ==", screen);
+				Assert.DoesNotContain("(loading)", screen);
+				Assert.Contains("[toast] We could not set your home. Please try again.", h.Printed);
+			}
+		}
+
+		[Fact]
 		public void MapStart_FollowsTheDeviceLocation_WhenThereIsNoHome()
 		{
 			using (var h = new Harness())
