@@ -280,7 +280,7 @@ namespace TorteTix
 			saveButton.Text = "Save Changes";
 		}
 
-		private void SaveButton_Clicked(object sender, EventArgs e)
+		private async void SaveButton_Clicked(object sender, EventArgs e)
 		{
 			if (IsValid())
 			{
@@ -293,10 +293,21 @@ namespace TorteTix
 					profile.Children.Add(new Child() { Age = Convert.ToInt32(child.Value.Text) });
 				}
 
-				Task.Run(async () =>
+				// The page moves on only once the profile is saved; on a failure it stays, so the
+				// user can try again.
+				try
 				{
-					return await ProfileService.SaveAsync(profile);
-				});
+					await Task.Run(async () =>
+					{
+						return await ProfileService.SaveAsync(profile);
+					});
+				}
+				catch (Exception)
+				{
+					ToastService.MakeText("We could not save your profile. Please try again.", ToastLength.Short);
+					loadingLayout.IsVisible = false;
+					return;
+				}
 
 				App.Profile = profile;
 

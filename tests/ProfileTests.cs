@@ -78,6 +78,12 @@ namespace TorteTix.Tests
 				Assert.Contains("== YOUR PROFILE ==", h.Tap("Save Changes"));
 				Assert.Contains("[toast] You must have at least one child", h.Printed);
 				Assert.Equal("daniel.brook@mail.example", h.Data.Persons[0].Email);
+
+				h.Do($"step {h.N("stepper")} 1");
+				h.Do($"type {h.N("[Age]")} 10");
+				h.Service.StopAsync().GetAwaiter().GetResult();
+				Assert.Contains("== YOUR PROFILE ==", h.Tap("Save Changes"));
+				Assert.Contains("[toast] We could not save your profile. Please try again.", h.Printed);
 			}
 		}
 	}
