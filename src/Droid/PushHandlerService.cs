@@ -109,8 +109,9 @@ namespace TorteTix.Droid
 
 		protected override void OnUnRegistered(Context context, string registrationId) 
 		{
-			// Hub is set only in OnRegistered; if that never ran in this instance, Hub is null
-			// here.
+			// Hub is set in OnRegistered; if that never ran in this instance, it is made here.
+			if (Hub == null)
+				Hub = new NotificationHub(Settings.GlobalConfigs.NotificationHubName, Settings.GlobalConfigs.NotificationHubConnectionString, context);
 			Hub.UnregisterAll(registrationId);
 		}
 
