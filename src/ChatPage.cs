@@ -118,22 +118,23 @@ namespace TorteTix
 
 			chatViewModel.SetChatGroupIdentifierCommand.Execute(null);
 
-			// Handlers are attached on every appearance and never removed, so repeated visits add
-			// further scroll calls.
-			chatViewModel.SetChatGroupIdentifierCommand.CanExecuteChanged += (object sender, EventArgs e) =>
-			{
-				scrollToLastMessage();
-			};
+			// Handlers are attached on every appearance and removed on disappearing, so there is
+			// one of each while the page is shown.
+			chatViewModel.SetChatGroupIdentifierCommand.CanExecuteChanged += ChatViewModel_Changed;
 
-			chatViewModel.Messages.CollectionChanged += (object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) =>
-			{
-                scrollToLastMessage();
-            };
+			chatViewModel.Messages.CollectionChanged += ChatViewModel_Changed;
+		}
+
+		void ChatViewModel_Changed(object sender, EventArgs e)
+		{
+			scrollToLastMessage();
 		}
 
 		protected override void OnDisappearing()
 		{
 			base.OnDisappearing();
+			chatViewModel.SetChatGroupIdentifierCommand.CanExecuteChanged -= ChatViewModel_Changed;
+			chatViewModel.Messages.CollectionChanged -= ChatViewModel_Changed;
 			chatViewModel.DisconnectCommand.Execute(null);
 			// -1 marks that no driver chat is open.
 			App.CurrentDriverId = -1;
