@@ -193,9 +193,9 @@ public static class MobileApi
 	static IResult Query(HttpContext context, IEnumerable<JObject> entries)
 	{
 		var filter = (string)context.Request.Query["$filter"];
-		var clauses = filter == null ? new List<(string, string)>()
-			: Regex.Matches(filter, @"([\w/]+) eq ('(?:[^']|'')*'|[^ ]+)").Select(c => (c.Groups[1].Value, Literal(c.Groups[2].Value))).ToList();
-		var found = entries.Where(e => clauses.All(c => string.Equals(Value(e.SelectToken(c.Item1.Replace('/', '.'))), c.Item2, StringComparison.Ordinal)));
+		var clauses = filter == null ? new List<(string Path, string Value)>()
+			: Regex.Matches(filter, @"([\w/]+) eq ('(?:[^']|'')*'|[^ ]+)").Select(c => (Path: c.Groups[1].Value, Value: Literal(c.Groups[2].Value))).ToList();
+		var found = entries.Where(e => clauses.All(c => string.Equals(Value(e.SelectToken(c.Path.Replace('/', '.'))), c.Value, StringComparison.Ordinal)));
 		return Json(new JObject { ["value"] = new JArray(found) });
 	}
 
